@@ -9,6 +9,7 @@ using TracingLibrary;
 
 namespace WCFService
 {
+	[ServiceBehavior(InstanceContextMode = InstanceContextMode.PerCall)]
 	public class WCFService : IWCFService
 	{
 		List<CustomerDC> customers = new List<CustomerDC>();
