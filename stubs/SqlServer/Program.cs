@@ -47,8 +47,8 @@ void Serve(NetworkStream stream)
                     w.Write(new byte[] { 11, 0, 0, 0 });
                     WriteDone(w, 0, 0);
                 }
-                else if (type == 0x01)
-                    RunBatch(w, Encoding.Unicode.GetString(data, BitConverter.ToInt32(data, 0), data.Length - BitConverter.ToInt32(data, 0)));
+                else if (type == 0x01) // SQL batch: ALL_HEADERS, whose first integer is its length, then the text
+                    RunBatch(w, Encoding.Unicode.GetString(data[BitConverter.ToInt32(data, 0)..]));
                 else
                     continue;
                 Send(stream, reply.ToArray());
