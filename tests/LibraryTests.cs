@@ -42,6 +42,10 @@ namespace Tests
 			Assert.NotEqual(first, invoker.Invoke(null, new object[] { input + "x" }, out outputs));
 			Assert.Equal(2, inner.Calls);
 
+			object forNull = invoker.Invoke(null, new object[] { null }, out outputs);
+			Assert.Equal(forNull, invoker.Invoke(null, new object[] { null }, out outputs));
+			Assert.Equal(3, inner.Calls);
+
 			otherOperation.Invoke(null, new object[] { input }, out outputs);
 			Assert.Equal(1, otherInner.Calls);
 		}

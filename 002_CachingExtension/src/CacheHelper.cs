@@ -18,6 +18,8 @@ namespace CachingExtension
 
     private DataCache _cache;
 
+    readonly object _cacheLock = new object();
+
     string _cacheName = "appFabricCache";
 
     public CacheHelper(string cacheName)
@@ -39,8 +41,9 @@ namespace CachingExtension
       get
       {
         TracingLibrary.TraceEvents.AddEvent("Inside Cache property");
-        if (_cache == null)
-          InitCache();
+        lock (_cacheLock)
+          if (_cache == null)
+            InitCache();
         return _cache;
       }
     }
@@ -55,8 +58,7 @@ namespace CachingExtension
       }
       catch (Exception ex)
       {
-        // Only the inner exception of the failure is kept as the cause.
-        throw new ApplicationException(string.Format("Cache not found. Make sure you have created the cache using New-Cache command."), ex.InnerException);
+        throw new ApplicationException(string.Format("Cache not found. Make sure you have created the cache using New-Cache command."), ex);
       }
     }
 

@@ -102,7 +102,8 @@ namespace CachingExtension
 
       foreach (object item in inputs)
       {
-        XmlSerializer serializer = new XmlSerializer(item.GetType());
+        // A null argument is serialized as a nil object, so it gets a key of its own.
+        XmlSerializer serializer = new XmlSerializer(item == null ? typeof(object) : item.GetType());
         MemoryStream memoryStream = new MemoryStream();
         serializer.Serialize(memoryStream, item);
 

@@ -93,7 +93,7 @@ namespace WCFService
 
 		public IEnumerable<string> GetEvents()
 		{
-			return TraceEvents.Events;
+			lock (TraceEvents.Events) return new List<string>(TraceEvents.Events);
 		}
 
 
