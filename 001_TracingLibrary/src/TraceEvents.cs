@@ -10,10 +10,10 @@ namespace TracingLibrary
 		/// </summary>
 		public static readonly List<string> Events = new List<string>();
 
-		public static void AddEvent(string p)
+		public static void AddEvent(string message)
 		{
 			// Uses local time in the current culture's format.
-			lock (Events) Events.Add(string.Format("{0}: {1}", DateTime.Now, p));
+			lock (Events) Events.Add(string.Format("{0}: {1}", DateTime.Now, message));
 		}
 
 		public static void RemoveEvents()
