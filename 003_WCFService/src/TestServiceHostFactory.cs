@@ -15,7 +15,7 @@ namespace WCFService
 
 			// Each call appends another warmup entry to the shared static list before loading the
 			// cache.
-			WarmupObjects.WarmupObjects2();
+			WarmupObjects.Load();
 
 	        return new ServiceHost(typeof(WCFService), baseAddresses); 
 	    }

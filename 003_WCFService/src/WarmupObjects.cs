@@ -28,7 +28,7 @@ namespace WCFService
 		/// The whole list, including entries added on earlier calls, is passed to the cache loader
 		/// each time.
 		/// </summary>
-		public static void WarmupObjects2()
+		public static void Load()
 		{
 			customersWarmup.Add(new CustomerDC()
 			{
